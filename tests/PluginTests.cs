@@ -17,19 +17,25 @@ namespace EulaFalseSon.Tests
     public class WorldCollection { }
 
     /// <summary>
-    /// The example's world with the plug-in loaded into it, as the example joins them.
+    /// The world the example builds, before the plug-in is loaded.
     /// </summary>
-    public class World
+    public class Game
     {
         public readonly SurvivorDef SurvivorDef = Host.CreateGame();
-
-        public World() => Host.LoadPlugin();
 
         public GameObject Model => SurvivorDef.bodyPrefab.GetComponent<ModelLocator>().modelTransform.gameObject;
 
         public ModelSkinController Body => Model.GetComponent<ModelSkinController>();
 
         public ModelSkinController Display => SurvivorDef.displayPrefab.GetComponentInChildren<ModelSkinController>();
+    }
+
+    /// <summary>
+    /// The example's world with the plug-in loaded into it, as the example joins them.
+    /// </summary>
+    public class World : Game
+    {
+        public World() => Host.LoadPlugin();
     }
 
     [Collection("World")]
@@ -152,11 +158,7 @@ namespace EulaFalseSon.Tests
     [Collection("World")]
     public class ErrorPathTests
     {
-        private readonly SurvivorDef survivorDef = Host.CreateGame();
-
-        private ModelSkinController Body => survivorDef.bodyPrefab.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>();
-
-        private ModelSkinController Display => survivorDef.displayPrefab.GetComponentInChildren<ModelSkinController>();
+        private readonly Game game = new Game();
 
         private static string LoadPlugin()
         {
@@ -180,31 +182,31 @@ namespace EulaFalseSon.Tests
             BodyCatalog.SetBodyPrefabs(Array.Empty<GameObject>());
 
             Assert.Contains("[Warning:EulaFalseSon] Failed to add \"DefEulaFalseSon\" skin because \"FalseSonBody\" doesn't exist", LoadPlugin());
-            Assert.Single(Body.skins);
-            Assert.Single(Display.skins);
+            Assert.Single(game.Body.skins);
+            Assert.Single(game.Display.skins);
         }
 
         [Fact]
         public void ModelWithoutClothNamesRendererInfosAndStillAddsTheLobbySkin()
         {
-            UnityEngine.Object.Destroy(Body.transform.Find("FalseSon_Cloth").gameObject);
+            UnityEngine.Object.Destroy(game.Body.transform.Find("FalseSon_Cloth").gameObject);
 
             var log = LoadPlugin();
             Assert.Contains("Field causing issue: Renderer Infos, element: 1", log);
             Assert.Contains("There is no renderer with the name \"FalseSon_Cloth\"", log);
-            Assert.Single(Body.skins);
-            Assert.Equal("DefEulaFalseSon", Display.skins[1].name);
+            Assert.Single(game.Body.skins);
+            Assert.Equal("DefEulaFalseSon", game.Display.skins[1].name);
         }
 
         [Fact]
         public void ControllerWithNoSkinsNamesBaseSkins()
         {
-            Body.skins = Array.Empty<SkinDef>();
+            game.Body.skins = Array.Empty<SkinDef>();
 
             var log = LoadPlugin();
             Assert.Contains("Field causing issue: Base Skins, element: 0", log);
             Assert.Contains("Index 0 is out of bounds of skins array", log);
-            Assert.Empty(Body.skins);
+            Assert.Empty(game.Body.skins);
         }
     }
 }
