@@ -18,7 +18,7 @@ namespace EulaFalseSon
         {
             // Each childName has to match a ChildLocator entry on the model, such as "Head",
             // "CalfR" or "Chest". Positions are local to that child and angles are Euler degrees.
-            DisplayRuleGroup bubblevisor = new DisplayRuleGroup
+            DisplayRuleGroup critGlasses = new DisplayRuleGroup
             {
                 rules = new[]
                 {
@@ -35,9 +35,9 @@ namespace EulaFalseSon
             };
             // Keyed by the ItemDef, so this group replaces the item's default display for this
             // skin.
-            SkinIDRS.AddGroupOverride(skinDef, Addressables.LoadAssetAsync<ItemDef>(RoR2_Base_CritGlasses.CritGlasses_asset).WaitForCompletion(), bubblevisor);
+            SkinIDRS.AddGroupOverride(skinDef, Addressables.LoadAssetAsync<ItemDef>(RoR2_Base_CritGlasses.CritGlasses_asset).WaitForCompletion(), critGlasses);
 
-            DisplayRuleGroup glassesvoid = new DisplayRuleGroup
+            DisplayRuleGroup critGlassesVoid = new DisplayRuleGroup
             {
                 rules = new[]
                 {
@@ -52,7 +52,7 @@ namespace EulaFalseSon
                     }
                 }
             };
-            SkinIDRS.AddGroupOverride(skinDef, Addressables.LoadAssetAsync<ItemDef>(RoR2_DLC1_CritGlassesVoid.CritGlassesVoid_asset).WaitForCompletion(), glassesvoid);
+            SkinIDRS.AddGroupOverride(skinDef, Addressables.LoadAssetAsync<ItemDef>(RoR2_DLC1_CritGlassesVoid.CritGlassesVoid_asset).WaitForCompletion(), critGlassesVoid);
 
             // The LimbMask rule hides the right calf so the hoof model stands in for it.
             DisplayRuleGroup hoof = new DisplayRuleGroup
@@ -81,7 +81,7 @@ namespace EulaFalseSon
 
             // Two models split across "Head" and "Chest", plus a Head limb mask that hides the
             // head under the sun display.
-            DisplayRuleGroup glow2_sun = new DisplayRuleGroup
+            DisplayRuleGroup lunarSun = new DisplayRuleGroup
             {
                 rules = new[]
                 {
@@ -112,7 +112,7 @@ namespace EulaFalseSon
             };
             // As above, one override per item; registering the same item again for this skin adds
             // another group for it.
-            SkinIDRS.AddGroupOverride(skinDef, Addressables.LoadAssetAsync<ItemDef>(RoR2_DLC1_LunarSun.LunarSun_asset).WaitForCompletion(), glow2_sun);
+            SkinIDRS.AddGroupOverride(skinDef, Addressables.LoadAssetAsync<ItemDef>(RoR2_DLC1_LunarSun.LunarSun_asset).WaitForCompletion(), lunarSun);
         }
     }
 }
