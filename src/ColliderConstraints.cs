@@ -30,7 +30,7 @@ namespace EulaFalseSon
         public void Awake()
         {            
             var fsRoot = GetComponentInParent<ModelSkinController>().transform;
-            var relativeBone = fsRoot.transform.Find(afterPath);
+            var relativeBone = fsRoot.Find(afterPath);
             foreach (var path in rendererPaths)
             {
                 var renderer = fsRoot.Find(path)?.GetComponent<SkinnedMeshRenderer>();

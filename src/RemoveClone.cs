@@ -9,8 +9,7 @@ namespace EulaFalseSon
         /// </summary>
         public void Awake()
         {
-            var name = base.name;
-            base.name = name.Substring(0, name.Length - 7);
+            name = name.Substring(0, name.Length - 7);
         }
     }
 }
