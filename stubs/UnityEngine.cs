@@ -232,8 +232,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
-
         public Transform GetChild(int index) => children[index];
 
         /// <summary>
